@@ -300,7 +300,7 @@ internal unsafe partial class ShimMount : PfmMount {
       Close ();
    }
 
-   /// <summary>Formatter control function; not supported by this implementation.</summary>
+   /// <summary>Formatter control function; passed on to the native mount.</summary>
    /// 
    /// <param name="controlCode">[IN] Formatter-specific control code.</param>
    /// <param name="input">[IN] Data to be sent to formatter.</param>
@@ -309,7 +309,7 @@ internal unsafe partial class ShimMount : PfmMount {
    /// <param name="maxOutputSize">[IN] Maximum size (in bytes) of output buffer.</param>
    /// <param name="outputSize">[IN/OUT] Size (in bytes) of data returned by formatter.</param>
    /// 	
-   /// <returns>Always 120 (call not implemented).</returns>
+   /// <returns>The PfmError code that the mount returns.</returns>
    public virtual int Control(
       int controlCode,
       Byte[] input,
@@ -318,21 +318,25 @@ internal unsafe partial class ShimMount : PfmMount {
       int maxOutputSize,
       ref int outputSize
    ) {
-      // Returns a fixed code for every call. No argument is read, and output and outputSize come
-      // back exactly as they were passed.
-      return 120;
+      // outputSize is set from what the mount reports it wrote into output.
+      fixed (Byte* inputData = input)
+      fixed (Byte* outputData = output) {
+         int size = outputSize;
+         int error = this.mount->table->Control (this.mount, controlCode, inputData, inputSize, outputData, maxOutputSize, &size);
+         outputSize = size;
+         return error;
+      }
    }
 
-   /// <summary>Waits for the formatter to be ready; not supported by this implementation.</summary>
+   /// <summary>Waits for the formatter to be ready.</summary>
    /// 
    /// <param name="timeoutMsecs">Gets milliseconds connection can be suspended before error is returned.</param>
    /// 	
-   /// <returns>Always 120 (call not implemented).</returns>
+   /// <returns>The PfmError code that the mount returns.</returns>
    public virtual int WaitReady(
       int timeoutMsecs
    ) {
-      // Returns a fixed code immediately; timeoutMsecs is ignored, so the call never waits.
-      return 120;
+      return this.mount->table->WaitReady (this.mount, timeoutMsecs);
    }
 
    /// <summary>Closes the connection to the volume.</summary>

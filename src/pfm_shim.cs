@@ -51,6 +51,15 @@ internal static unsafe class PfmNative {
    public struct MountTable {
       /// <summary>Releases the mount.</summary>
       public delegate* unmanaged<void*, void> Release;
+
+      /// <summary>Waits up to timeoutMsecs for the mount to be ready; returns a PfmError code.</summary>
+      public delegate* unmanaged<PfmMount*, int, int> WaitReady;
+
+      /// <summary>
+      /// Sends the formatter a control code with input and inputSize; fills output up to
+      /// maxOutputSize, sets *outputSize, and returns a PfmError code.
+      /// </summary>
+      public delegate* unmanaged<PfmMount*, int, byte*, int, byte*, int, int*, int> Control;
    };
 
    public struct PfmMount { public MountTable* table; };

@@ -45,7 +45,7 @@ public unsafe class ShimTests {
 
    [Fact]
    public void EachWrapperOwnsAndReleasesItsObjectOnce () {
-      Owns (PfmNativeStub.CreateMount (), p => new ShimMount (p));
+      Owns (PfmNativeStub.CreateMount (true), p => new ShimMount (p));
       Owns (PfmNativeStub.Create<PfmNative.PfmFileMount> (), p => new ShimFileMount (p));
       Owns (PfmNativeStub.Create<PfmNative.PfmIterator> (), p => new ShimIterator (p));
       Owns (PfmNativeStub.Create<PfmNative.PfmMonitor> (), p => new ShimMonitor (p));
@@ -53,6 +53,24 @@ public unsafe class ShimTests {
       Owns (PfmNativeStub.Create<PfmNative.PfmFileLock> (), p => new ShimFileLock (p));
       Owns (PfmNativeStub.Create<PfmNative.PfmApi> (), p => new ShimApi (p));
       Owns (PfmNativeStub.Create<PfmNative.PfmMarshaller> (), p => new ShimMarshaller (p));
+   }
+
+   [Fact]
+   public void MountAnswersWaitReadyAndControl () {
+      PfmNative.PfmMount* ready = PfmNativeStub.CreateMount (true);
+      PfmNative.PfmMount* notReady = PfmNativeStub.CreateMount (false);
+      using (var mount = new ShimMount (&ready))
+      using (var never = new ShimMount (&notReady)) {
+         Assert.Equal (PfmError.success, mount.WaitReady (1000));
+         Assert.Equal (PfmError.timeout, never.WaitReady (10));
+
+         byte[] input = { 1, 2, 3 };
+         byte[] output = new byte[8];
+         int outputSize = 0;
+         Assert.Equal (PfmError.success, mount.Control (7, input, input.Length, ref output, output.Length, ref outputSize));
+         Assert.Equal (3, outputSize);
+         Assert.Equal (input, output[..3]);
+      }
    }
 
    [MethodImpl (MethodImplOptions.NoInlining)]
