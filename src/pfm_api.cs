@@ -344,11 +344,7 @@ internal unsafe partial class ShimMount : PfmMount {
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       // Both paths run the same release, so explicit Dispose and finalization tear down the native
       // object identically.
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -390,11 +386,7 @@ internal unsafe partial class ShimFileMount : PfmFileMount {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -425,11 +417,7 @@ internal unsafe partial class ShimIterator : PfmIterator {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -460,11 +448,7 @@ internal unsafe partial class ShimMonitor : PfmMonitor {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -495,11 +479,7 @@ internal unsafe partial class ShimAlerter : PfmAlerter {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -530,11 +510,7 @@ internal unsafe partial class ShimFileLock : PfmFileLock {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -568,11 +544,7 @@ internal unsafe partial class ShimApi : PfmApi {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
@@ -645,11 +617,7 @@ internal unsafe partial class ShimMarshaller : PfmMarshaller {
    /// <summary>Implemented per the IDisposable spec</summary>
    [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-      if (disposing) {
-         InternalDispose ();
-      } else {
-         InternalDispose ();
-      }
+      InternalDispose ();
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
