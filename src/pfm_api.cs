@@ -340,7 +340,6 @@ internal unsafe partial class ShimMount : PfmMount {
    }
 
    /// <summary>Closes the connection to the volume.</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       // Both paths run the same release, so explicit Dispose and finalization tear down the native
       // object identically.
@@ -384,7 +383,6 @@ internal unsafe partial class ShimFileMount : PfmFileMount {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -415,7 +413,6 @@ internal unsafe partial class ShimIterator : PfmIterator {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -446,7 +443,6 @@ internal unsafe partial class ShimMonitor : PfmMonitor {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -477,7 +473,6 @@ internal unsafe partial class ShimAlerter : PfmAlerter {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -508,7 +503,6 @@ internal unsafe partial class ShimFileLock : PfmFileLock {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -542,7 +536,6 @@ internal unsafe partial class ShimApi : PfmApi {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
@@ -577,7 +570,6 @@ internal unsafe class ShimMarshallerListResult : PfmMarshallerListResult, IDispo
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       if (disposing) {
          // Dispose only drops the reference. On the finalizer path (disposing false) the pointer
@@ -615,7 +607,6 @@ internal unsafe partial class ShimMarshaller : PfmMarshaller {
    }
 
    /// <summary>Implemented per the IDisposable spec</summary>
-   [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
       InternalDispose ();
    }
